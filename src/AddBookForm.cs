@@ -29,10 +29,9 @@ namespace MibeTor
             SetupForm();
             CreateBooksTable();
             LoadAuthors();
-            LoadBooks();
-            // Runs after LoadBooks, so on a database with no Books table LoadBooks fails before
-            // this check is reached.
+            // An older Books table gets its StockQty column before LoadBooks reads it.
             EnsureStockColumnExists();
+            LoadBooks();
         }
 
         void SetupForm()
@@ -185,6 +184,16 @@ namespace MibeTor
 
         void CreateBooksTable()
         {
+            using (var conn = new SQLiteConnection($"Data Source={dbPath};Version=3;"))
+            {
+                conn.Open();
+                string query = @"CREATE TABLE IF NOT EXISTS Books (BookID TEXT PRIMARY KEY, ISBN TEXT, Barcode TEXT,
+                          Title TEXT, Author TEXT, SellingPrice REAL, StockQty INTEGER DEFAULT 0)";
+                using (var cmd = new SQLiteCommand(query, conn))
+                {
+                    cmd.ExecuteNonQuery();
+                }
+            }
         }
 
         void LoadAuthors()
@@ -223,7 +232,7 @@ namespace MibeTor
                         bool found = false;
                         while (reader.Read())
                         {
-                            if (reader["name"].ToString().Equals("Stock", StringComparison.OrdinalIgnoreCase))
+                            if (reader["name"].ToString().Equals("StockQty", StringComparison.OrdinalIgnoreCase))
                             {
                                 found = true;
                                 break;
@@ -232,7 +241,7 @@ namespace MibeTor
 
                         if (!found)
                         {
-                            string addColumn = "ALTER TABLE Books ADD COLUMN Stock INTEGER DEFAULT 0";
+                            string addColumn = "ALTER TABLE Books ADD COLUMN StockQty INTEGER DEFAULT 0";
                             using (var addCmd = new SQLiteCommand(addColumn, conn))
                             {
                                 addCmd.ExecuteNonQuery();
@@ -248,8 +257,6 @@ namespace MibeTor
             using (var conn = new SQLiteConnection($"Data Source={dbPath};Version=3;"))
             {
                 conn.Open();
-                // Reads StockQty, which is the column the save writes, not the Stock column
-                // ensured above.
                 string query = "SELECT BookID, ISBN, Barcode, Title, Author, SellingPrice, StockQty FROM Books ORDER BY Title";
                 using (var adapter = new SQLiteDataAdapter(query, conn))
                 {
@@ -326,6 +333,25 @@ namespace MibeTor
 
         void BtnDelete_Click(object sender, EventArgs e)
         {
+            if (dgvBooks.SelectedRows.Count > 0)
+            {
+                string bookId = dgvBooks.SelectedRows[0].Cells["BookID"].Value.ToString();
+                string title = dgvBooks.SelectedRows[0].Cells["Title"].Value.ToString();
+                var confirm = MessageBox.Show($"Are you sure you want to delete '{title}'?", "Confirm", MessageBoxButtons.YesNo);
+                if (confirm == DialogResult.Yes)
+                {
+                    using (var conn = new SQLiteConnection($"Data Source={dbPath};Version=3;"))
+                    {
+                        conn.Open();
+                        using (var cmd = new SQLiteCommand("DELETE FROM Books WHERE BookID = @BookID", conn))
+                        {
+                            cmd.Parameters.AddWithValue("@BookID", bookId);
+                            cmd.ExecuteNonQuery();
+                        }
+                    }
+                    LoadBooks();
+                }
+            }
         }
 
         /// <summary>

@@ -77,7 +77,7 @@ namespace MibeTor
             ToolStripMenuItem fileMenu = new ToolStripMenuItem("File");
             fileMenu.DropDownItems.Add("Business Info", null, (s, e) => new BusinessInfoForm().ShowDialog());
             fileMenu.DropDownItems.Add("Add Author", null, (s, e) => new AddAuthorForm().ShowDialog());
-            fileMenu.DropDownItems.Add("Add Book", null, (s, e) => new AddBookForm().ShowDialog());
+            fileMenu.DropDownItems.Add("Add Book", null, (s, e) => { new AddBookForm().ShowDialog(); LoadBooks(); });
             fileMenu.DropDownItems.Add("Printers", null, (s, e) => SelectPrinter());
             fileMenu.DropDownItems.Add("Exit", null, (s, e) => this.Close());
 
@@ -329,6 +329,8 @@ namespace MibeTor
             dgvBilling.ColumnHeadersDefaultCellStyle.Alignment = DataGridViewContentAlignment.MiddleCenter;
 
             dgvBilling.EnableHeadersVisualStyles = false;
+            dgvBilling.CellValueChanged += DgvBilling_CellValueChanged;
+            dgvBilling.EditingControlShowing += DgvBilling_EditingControlShowing;
 
             dgvBilling.Columns.Add("SNo", "S.No");
             dgvBilling.Columns.Add("BookID", "Book ID");
@@ -586,8 +588,7 @@ namespace MibeTor
         private void DgvBilling_EditingControlShowing(object sender, DataGridViewEditingControlShowingEventArgs e)
         {
 
-            // Indexes 1 to 3 are BookID, BookTitle and Author, yet the suggestions offered are ID,
-            // ISBN and Title, matched by position.
+            // Indexes 1 to 3 are BookID, BookTitle and Author, and each is offered its own values.
             if (dgvBilling.CurrentCell.ColumnIndex == 1 || dgvBilling.CurrentCell.ColumnIndex == 2 || dgvBilling.CurrentCell.ColumnIndex == 3)
             {
                 var editBox = e.Control as TextBox;
@@ -602,19 +603,19 @@ namespace MibeTor
                         if (dgvBilling.CurrentCell.ColumnIndex == 1)
                             src.Add(b.BookID);
                         else if (dgvBilling.CurrentCell.ColumnIndex == 2)
-                            src.Add(b.ISBN);
-                        else if (dgvBilling.CurrentCell.ColumnIndex == 3)
                             src.Add(b.Title);
+                        else if (dgvBilling.CurrentCell.ColumnIndex == 3)
+                            src.Add(b.Author);
                     }
                     editBox.AutoCompleteCustomSource = src;
                 }
             }
 
+            // The handler is removed before it is added because the grid reuses its editing
+            // control, and a plain += would attach it again on every edit, or keep it on a text cell.
+            e.Control.KeyPress -= OnlyDecimal_KeyPress;
             if (dgvBilling.CurrentCell.ColumnIndex == 4 || dgvBilling.CurrentCell.ColumnIndex == 5)
             {
-                // The handler is removed before it is added because the grid reuses its editing
-                // control, and a plain += would attach it again on every edit.
-                e.Control.KeyPress -= OnlyDecimal_KeyPress;
                 e.Control.KeyPress += OnlyDecimal_KeyPress;
             }
         }
@@ -974,10 +975,9 @@ namespace MibeTor
                     decimal price = Convert.ToDecimal(row.Cells["Price"].Value);
                     decimal subtotal = Convert.ToDecimal(row.Cells["Total"].Value);
 
-                    // Each row applies the whole fixed discount again, unlike UpdateTotal which
-                    // subtracts it once from the bill. With two rows of ₹100 and a ₹10 fixed
-                    // discount, the rows store 90 + 90 = 180 while the screen shows 190.
-                    // FinalAmount is also not clamped at zero here.
+                    // The fixed discount is taken once, on the bill's first line, as UpdateTotal
+                    // subtracts it once from the bill: two rows of ₹100 with ₹10 off store
+                    // 90 + 100 = 190. FinalAmount is not clamped at zero here.
                     decimal percentAmount = subtotal * percentDiscount / 100;
                     decimal discountedTotal = subtotal - totalDiscount - percentAmount;
 
@@ -1003,6 +1003,7 @@ VALUES
                         cmd.Parameters.AddWithValue("@PaymentMode", paymentMode);
                         cmd.ExecuteNonQuery();
                     }
+                    totalDiscount = 0;
                 }
             }
         }

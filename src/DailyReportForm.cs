@@ -85,6 +85,14 @@ namespace MibeTor
             dgv.Columns.Add("FinalAmount", "Net ₹");
             dgv.Columns.Add("PaymentMode", "Payment");
 
+            // A line's Date cell reads "dd-MM-yyyy HH:mm"; its first ten characters are the day
+            // that BillDetailsForm takes.
+            dgv.CellDoubleClick += (s, e) =>
+            {
+                if (e.RowIndex >= 0)
+                    new BillDetailsForm(dgv.Rows[e.RowIndex].Cells["Date"].Value.ToString().Substring(0, 10)).ShowDialog();
+            };
+
             layout.Controls.Add(dgv, 0, 1);
             Controls.Add(layout);
         }
@@ -171,6 +179,9 @@ namespace MibeTor
                 // Only the chosen printer is kept here. The preview opens next, and actual
                 // printing happens from its print button.
                 doc.PrinterSettings = pd.PrinterSettings;
+                // Mono's dialog also gives the document a controller that prints at once, which
+                // leaves the preview blank: the preview draws the pages.
+                doc.PrintController = new StandardPrintController();
 
                 PrintPreviewDialog preview = new PrintPreviewDialog()
                 {

@@ -11,6 +11,21 @@ namespace MibeTor
         private static string dbPath = Path.Combine(AppDomain.CurrentDomain.BaseDirectory, "mibetor.db");
         public static void SaveBusinessInfo(string name, string address, string phone, string gst)
         {
+            using (var conn = new SQLiteConnection("Data Source=mibetor.db;Version=3;"))
+            {
+                conn.Open();
+
+                string query = "UPDATE BusinessInfo SET BusinessName = @Name, Address = @Address, Phone = @Phone, GSTIN = @GST";
+
+                using (var cmd = new SQLiteCommand(query, conn))
+                {
+                    cmd.Parameters.AddWithValue("@Name", name);
+                    cmd.Parameters.AddWithValue("@Address", address);
+                    cmd.Parameters.AddWithValue("@Phone", phone);
+                    cmd.Parameters.AddWithValue("@GST", gst);
+                    cmd.ExecuteNonQuery();
+                }
+            }
         }
         public static string GetLogoPath()
         {
@@ -139,6 +154,11 @@ namespace MibeTor
                 );";
 
                 new SQLiteCommand(createLedger, conn).ExecuteNonQuery();
+
+
+                // ✅ Create Currency table (empty: GetCurrency then falls back to ₹)
+
+                new SQLiteCommand("CREATE TABLE IF NOT EXISTS Currency (Symbol TEXT);", conn).ExecuteNonQuery();
             }
         }
         public static void EnsureBusinessInfoTable()
