@@ -46,11 +46,12 @@ namespace MibeTor.Tests
             start.EnvironmentVariables["XDG_CONFIG_HOME"] = Path.Combine(home, "config");
             using (var process = Process.Start(start))
             {
+                var output = process.StandardOutput.ReadToEndAsync();
                 var error = process.StandardError.ReadToEndAsync();
-                string output = process.StandardOutput.ReadToEnd();
                 bool exited = process.WaitForExit(120000);
                 if (!exited) process.Kill();
-                Assert.True(exited && process.ExitCode == 0, output + error.Result);
+                if (Directory.Exists(home)) Directory.Delete(home, true);
+                Assert.True(exited && process.ExitCode == 0, output.Result + error.Result);
             }
             return true;
         }
