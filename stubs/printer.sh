@@ -7,8 +7,11 @@ set -eu
 if ! command -v cupsd >/dev/null || [ ! -e /usr/lib/cups/backend/cups-pdf ]; then
   DEBIAN_FRONTEND=noninteractive apt-get install -y -qq cups printer-driver-cups-pdf
 fi
-pgrep -x cupsd >/dev/null || cupsd
-for i in $(seq 30); do lpstat -r 2>/dev/null | grep -q "is running" && break; sleep 1; done
+for i in $(seq 30); do
+  lpstat -r 2>/dev/null | grep -q "is running" && break
+  pgrep -x cupsd >/dev/null || cupsd
+  sleep 1
+done
 lpadmin -p PDF -v cups-pdf:/ -m lsb/usr/cups-pdf/CUPS-PDF_opt.ppd -E
 lpadmin -d PDF
 lpstat -p -d
