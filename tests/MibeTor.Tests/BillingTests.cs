@@ -29,11 +29,7 @@ namespace MibeTor.Tests
                 Ui.Key(search, Keys.Return);
                 Ui.AddById(billing, "b1");
                 foreach (var (field, code) in new[] { ("txtISBNSearch", "978-3"), ("txtBarcodeSearch", "111"), ("txtBarcodeSearch", "999") })
-                {
-                    var box = Ui.Get<TextBox>(billing, field);
-                    box.Text = code;
-                    Ui.Key(box, Keys.Return);
-                }
+                    Ui.Enter(Ui.Get<TextBox>(billing, field), code);
 
                 Assert.Equal(new[] { "B2 1 250", "B1 1 100", "B3 1 80", "B1 1 100" }, Lines(billing));
                 Assert.Equal("₹530.00", Total(billing));

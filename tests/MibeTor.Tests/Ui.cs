@@ -138,12 +138,17 @@ namespace MibeTor.Tests
             preview.Close();
         }
 
+        /// <summary>Types the text into the box and presses Enter.</summary>
+        public static void Enter(TextBox box, string text)
+        {
+            box.Text = text;
+            Key(box, Keys.Return);
+        }
+
         /// <summary>Types a Book ID into the billing window and presses Enter.</summary>
         public static void AddById(BillingForm billing, string bookId)
         {
-            var box = Get<TextBox>(billing, "txtBookIDSearch");
-            box.Text = bookId;
-            Key(box, Keys.Return);
+            Enter(Get<TextBox>(billing, "txtBookIDSearch"), bookId);
         }
 
         static void AnswerDialogs()
