@@ -35,6 +35,8 @@ namespace MibeTor
             string logoPath = Path.Combine(Application.StartupPath, "MIBETOR LOGO1.png");
             if (File.Exists(logoPath))
                 logo.Image = Image.FromFile(logoPath);
+            // Closing releases the picture and its file.
+            this.FormClosed += (s, e) => logo.Image?.Dispose();
 
             // ✅ Website Label
             Label lblWebsite = new Label

@@ -197,9 +197,9 @@ namespace MibeTor
                     using (var conn = new SQLiteConnection($"Data Source={dbPath};Version=3;"))
                     {
                         conn.Open();
-                        // Deletes by name, so every row sharing that name goes, not only the
-                        // selected one.
-                        using (var cmd = new SQLiteCommand("DELETE FROM Authors WHERE Name = @Name", conn))
+                        // The grid holds names only, so one row of that name goes: the selected
+                        // one, or its twin of the same name.
+                        using (var cmd = new SQLiteCommand("DELETE FROM Authors WHERE Id = (SELECT MIN(Id) FROM Authors WHERE Name = @Name)", conn))
                         {
                             cmd.Parameters.AddWithValue("@Name", name);
                             cmd.ExecuteNonQuery();

@@ -3,6 +3,7 @@ using System.Collections.Generic;
 using System.Data.SQLite;
 using System.Drawing;
 using System.Drawing.Printing;
+using System.IO;
 using System.Linq;
 using System.Windows.Forms;
 
@@ -27,6 +28,7 @@ namespace MibeTor
         private PrintDocument printDoc = new PrintDocument();
         private PrintPreviewDialog printPreview = new PrintPreviewDialog();
         private Button btnPayNow;
+        private string dbPath = Path.Combine(Application.StartupPath, "mibetor.db");
         public BillingForm()
         {
             // The license and database are initialised before the layout, because LoadBooks reads
@@ -249,23 +251,28 @@ namespace MibeTor
                 decimal.TryParse(txtQR.Text, out qr);
                 decimal total = cash + card + qr;
 
-                // Only the entered amounts are checked; nothing compares them to the bill total,
-                // and an empty grid still writes Ledger rows.
+                // The amounts must add up to the total shown, and a bill without lines writes
+                // no Ledger rows.
                 if (total <= 0)
                 {
                     MessageBox.Show("Enter at least one payment amount.");
                     return;
                 }
+                if (dgvBilling.Rows.Count == 0)
+                {
+                    MessageBox.Show("No items to pay.");
+                    return;
+                }
+                if (total != decimal.Parse(lblTotal.Text.TrimStart('₹')))
+                {
+                    MessageBox.Show($"The payments add up to ₹{total:0.00}, not to the bill total {lblTotal.Text}.");
+                    return;
+                }
 
-                using (var con = new SQLiteConnection("Data Source=mibetor.db"))
+                using (var con = new SQLiteConnection($"Data Source={dbPath}"))
                 {
                     con.Open();
                     string date = DateTime.Now.ToString("yyyy-MM-dd HH:mm:ss");
-
-                    // Cash goes to the "Cash" ledger type, while card and QR both go to "Bank".
-                    if (cash > 0) AddLedger(con, "Cash", "Cash Payment", cash, date);
-                    if (card > 0) AddLedger(con, "Bank", "Card Payment", card, date);
-                    if (qr > 0) AddLedger(con, "Bank", "QR Payment", qr, date);
 
                     // 💾 Decide the payment mode based on what was entered
                     string paymentMode = "Split Pay"; // Default if more than one is non-zero
@@ -274,10 +281,14 @@ namespace MibeTor
                     else if (qr > 0 && cash == 0 && card == 0) paymentMode = "QR";
 
 
-                    // InsertSalesData opens its own connection, so the ledger rows and the sales
-                    // rows are not in one transaction. A failure here leaves the ledger rows
-                    // already written.
+                    // InsertSalesData opens its own connection and writes the bill's lines in one
+                    // transaction before any Ledger row, so a failure there leaves neither written.
                     InsertSalesData(paymentMode);
+
+                    // Cash goes to the "Cash" ledger type, while card and QR both go to "Bank".
+                    if (cash > 0) AddLedger(con, "Cash", "Cash Payment", cash, date);
+                    if (card > 0) AddLedger(con, "Bank", "Card Payment", card, date);
+                    if (qr > 0) AddLedger(con, "Bank", "QR Payment", qr, date);
                 }
 
                 MessageBox.Show($"Payment recorded: ₹{total:0.00}\n✅ Thank you!");
@@ -525,7 +536,7 @@ namespace MibeTor
 
         private void OpenOrderWindow_Click(object sender, EventArgs e)
         {
-            OrderWindow orderForm = new OrderWindow();
+            using OrderWindow orderForm = new OrderWindow();
             orderForm.StartPosition = FormStartPosition.CenterScreen;
 
             if (orderForm.ShowDialog() == DialogResult.OK)
@@ -699,7 +710,7 @@ namespace MibeTor
 
         private void AddBookByBarcode(string barcode)
         {
-            using (SQLiteConnection con = new SQLiteConnection("Data Source=mibetor.db;Version=3;"))
+            using (SQLiteConnection con = new SQLiteConnection($"Data Source={dbPath};Version=3;"))
             {
                 con.Open();
                 string query = "SELECT BookID, Title, Author, SellingPrice FROM Books WHERE Barcode = @Barcode";
@@ -742,7 +753,7 @@ namespace MibeTor
 
             AutoCompleteStringCollection titles = new AutoCompleteStringCollection();
 
-            using (SQLiteConnection con = new SQLiteConnection("Data Source=mibetor.db;Version=3;"))
+            using (SQLiteConnection con = new SQLiteConnection($"Data Source={dbPath};Version=3;"))
             {
                 con.Open();
                 string query = "SELECT BookID, Title, Author, SellingPrice, ISBN, Barcode FROM Books ORDER BY Title";
@@ -819,8 +830,8 @@ namespace MibeTor
         private void PrintDoc_PrintPage(object sender, PrintPageEventArgs e)
         {
             int width = 227; // 80mm printable width
-            var fontBold = new Font("Consolas", 10, FontStyle.Bold);
-            var font = new Font("Consolas", 9);
+            using var fontBold = new Font("Consolas", 10, FontStyle.Bold);
+            using var font = new Font("Consolas", 9);
             int centerX = width;
             int y = 10;
 
@@ -923,14 +934,15 @@ namespace MibeTor
 
         /// <summary>
         /// Writes one Sales row per grid line, all sharing one BillNo and timestamp. Cells are
-        /// converted with Convert, so a non-numeric Qty, Price or Total cell throws partway through
-        /// and earlier rows stay written, since no transaction wraps the loop.
+        /// converted with Convert, so a non-numeric Qty, Price or Total cell throws partway through;
+        /// one transaction wraps the loop, so no row of the bill stays written then.
         /// </summary>
         private void InsertSalesData(string paymentMode)
         {
-            using (var con = new SQLiteConnection("Data Source=mibetor.db"))
+            using (var con = new SQLiteConnection($"Data Source={dbPath}"))
             {
                 con.Open();
+                using var transaction = con.BeginTransaction();
                 string date = DateTime.Now.ToString("yyyy-MM-dd HH:mm:ss");
 
                 // Generate BillNo
@@ -1005,6 +1017,7 @@ VALUES
                     }
                     totalDiscount = 0;
                 }
+                transaction.Commit();
             }
         }
 

@@ -88,7 +88,7 @@ namespace MibeTor
                             // disposed.
                             using (MemoryStream ms = new MemoryStream(imageBytes))
                             {
-                                Image tempImage = Image.FromStream(ms);
+                                using Image tempImage = Image.FromStream(ms);
                                 logoPreview.Image = new Bitmap(tempImage); // clone for display
                             }
 

@@ -11,7 +11,7 @@ namespace MibeTor
         private static string dbPath = Path.Combine(AppDomain.CurrentDomain.BaseDirectory, "mibetor.db");
         public static void SaveBusinessInfo(string name, string address, string phone, string gst)
         {
-            using (var conn = new SQLiteConnection("Data Source=mibetor.db;Version=3;"))
+            using (var conn = new SQLiteConnection($"Data Source={dbPath};Version=3;"))
             {
                 conn.Open();
 
@@ -39,7 +39,7 @@ namespace MibeTor
             try
             {
                 using (var conn =
-                    new SQLiteConnection("Data Source=mibetor.db"))
+                    new SQLiteConnection($"Data Source={dbPath}"))
                 {
                     conn.Open();
 
@@ -56,7 +56,9 @@ namespace MibeTor
                             using (MemoryStream ms =
                                 new MemoryStream(bytes))
                             {
-                                return Image.FromStream(ms);
+                                // The copy keeps no hold on the stream, which is closed here.
+                                using (Image image = Image.FromStream(ms))
+                                    return new Bitmap(image);
                             }
                         }
                     }
@@ -76,7 +78,7 @@ namespace MibeTor
         }
         public static void Initialize()
         {
-            using (var conn = new SQLiteConnection("Data Source=mibetor.db;Version=3;"))
+            using (var conn = new SQLiteConnection($"Data Source={dbPath};Version=3;"))
             {
                 conn.Open();
 
@@ -91,7 +93,7 @@ namespace MibeTor
                     Barcode TEXT
                 );";
 
-                new SQLiteCommand(createBooks, conn).ExecuteNonQuery();
+                using (var command = new SQLiteCommand(createBooks, conn)) command.ExecuteNonQuery();
 
 
 
@@ -118,7 +120,7 @@ namespace MibeTor
                 if (!exists)
                 {
                     string addColumn = "ALTER TABLE Books ADD COLUMN StockQty INTEGER DEFAULT 0;";
-                    new SQLiteCommand(addColumn, conn).ExecuteNonQuery();
+                    using (var command = new SQLiteCommand(addColumn, conn)) command.ExecuteNonQuery();
                 }
 
 
@@ -140,7 +142,7 @@ namespace MibeTor
     PaymentMode TEXT
 );";
 
-                new SQLiteCommand(createSales, conn).ExecuteNonQuery();
+                using (var command = new SQLiteCommand(createSales, conn)) command.ExecuteNonQuery();
 
 
                 // ✅ Create Ledger table
@@ -153,17 +155,17 @@ namespace MibeTor
                     Date TEXT
                 );";
 
-                new SQLiteCommand(createLedger, conn).ExecuteNonQuery();
+                using (var command = new SQLiteCommand(createLedger, conn)) command.ExecuteNonQuery();
 
 
                 // ✅ Create Currency table (empty: GetCurrency then falls back to ₹)
 
-                new SQLiteCommand("CREATE TABLE IF NOT EXISTS Currency (Symbol TEXT);", conn).ExecuteNonQuery();
+                using (var command = new SQLiteCommand("CREATE TABLE IF NOT EXISTS Currency (Symbol TEXT);", conn)) command.ExecuteNonQuery();
             }
         }
         public static void EnsureBusinessInfoTable()
         {
-            using (var conn = new System.Data.SQLite.SQLiteConnection("Data Source=mibetor.db;Version=3;"))
+            using (var conn = new System.Data.SQLite.SQLiteConnection($"Data Source={dbPath};Version=3;"))
             {
                 conn.Open();
 
@@ -206,7 +208,7 @@ namespace MibeTor
         // Get Business Info
         public static (string Name, string Address, string Phone, string GST) GetBusinessInfo()
         {
-            using (var conn = new System.Data.SQLite.SQLiteConnection("Data Source=mibetor.db;Version=3;"))
+            using (var conn = new System.Data.SQLite.SQLiteConnection($"Data Source={dbPath};Version=3;"))
             {
                 conn.Open();
 
@@ -231,7 +233,7 @@ namespace MibeTor
         }
         public static string GetCurrency()
         {
-            using (var conn = new System.Data.SQLite.SQLiteConnection("Data Source=mibetor.db"))
+            using (var conn = new System.Data.SQLite.SQLiteConnection($"Data Source={dbPath}"))
             {
                 conn.Open();
 
@@ -319,7 +321,7 @@ namespace MibeTor
         {
             List<string> authors = new List<string>();
 
-            using (var conn = new SQLiteConnection("Data Source=mibetor.db;Version=3;"))
+            using (var conn = new SQLiteConnection($"Data Source={dbPath};Version=3;"))
             {
                 conn.Open();
                 string query = "SELECT Name FROM Authors ORDER BY Name";
@@ -342,7 +344,7 @@ namespace MibeTor
         {
             var books = new List<OrderWindow.OrderBook>();
 
-            using (var conn = new SQLiteConnection("Data Source=mibetor.db;Version=3;"))
+            using (var conn = new SQLiteConnection($"Data Source={dbPath};Version=3;"))
             {
                 conn.Open();
                 string query = "SELECT BookID, Title, SellingPrice FROM Books WHERE Author = @Author";

@@ -164,12 +164,16 @@ namespace MibeTor.Tests
             {
                 var pay = Ui.Button(billing, "✅ Pay Now");
                 pay.PerformClick();
+                Ui.Get<TextBox>(billing, "txtCash").Text = "50";
+                pay.PerformClick();
                 Ui.AddById(billing, "B1");
                 Ui.AddById(billing, "B2");
                 Ui.Get<TextBox>(billing, "txtDiscount").Text = "10";
                 Ui.Get<TextBox>(billing, "txtPercentDiscount").Text = "10";
                 shown = Total(billing);
                 Ui.Get<TextBox>(billing, "txtCard").Text = "305";
+                pay.PerformClick();
+                Ui.Get<TextBox>(billing, "txtCash").Text = "0";
                 pay.PerformClick();
 
                 Ui.AddById(billing, "B3");
@@ -182,7 +186,7 @@ namespace MibeTor.Tests
                 Assert.Empty(Lines(billing));
             });
 
-            Assert.Equal("Enter at least one payment amount.", Ui.Messages[0]);
+            Assert.Equal(new[] { "Enter at least one payment amount.", "No items to pay.", "The payments add up to ₹355.00, not to the bill total ₹305.00." }, Ui.Messages.Take(3));
             Assert.Equal("₹305.00", shown);
             Assert.Equal(305.0, Ui.Scalar("SELECT SUM(FinalAmount) FROM Sales WHERE BillNo = 'HB00001'"));
             Assert.Equal(10.0, Ui.Scalar("SELECT SUM(DiscountFixed) FROM Sales WHERE BillNo = 'HB00001'"));
