@@ -1,5 +1,6 @@
 using System;
 using System.Drawing;
+using System.IO;
 using System.Windows.Forms;
 using System.Data.SQLite;
 
@@ -76,9 +77,8 @@ namespace MibeTor
             dgvDetails.Columns.Add("Price", "Price");
             dgvDetails.Columns.Add("Total", "Total");
 
-            // Relative path: it resolves against the current working directory, not
-            // Application.StartupPath as the other forms use.
-            using (var conn = new SQLiteConnection("Data Source=mibetor.db"))
+            // The database beside the program, as the other forms use, whatever the current folder.
+            using (var conn = new SQLiteConnection($"Data Source={Path.Combine(Application.StartupPath, "mibetor.db")}"))
             {
                 conn.Open();
                 string query = @"SELECT Title, Qty, Price, Total 
@@ -119,14 +119,14 @@ namespace MibeTor
                     using (var reader = cmd2.ExecuteReader())
                     {
                         // An aggregate always returns one row; on a day with no sales the sums are
-                        // DBNull and Convert.ToDecimal turns TotalFinal into 0.
+                        // DBNull, and TotalFinal then shows as 0.
                         if (reader.Read())
                         {
                             lblBillInfo.Text =
                                 $"Date: {billDate}" + "\n" +
                                 $"Payment Mode: {reader["PaymentMode"]}   |   " +
                                 $"Discount: ₹{reader["TotalDiscount"]} / {reader["TotalPercent"]}%" + "\n" +
-                                $"Final Amount: ₹{Convert.ToDecimal(reader["TotalFinal"]).ToString("0.00")}";
+                                $"Final Amount: ₹{Convert.ToDecimal(reader["TotalFinal"] is DBNull ? 0 : reader["TotalFinal"]).ToString("0.00")}";
                         }
                     }
                 }

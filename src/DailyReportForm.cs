@@ -8,14 +8,16 @@ using System.Windows.Forms;
 namespace MibeTor
 {
     /// <summary>
-    /// Lists Sales rows between two dates in a grid and prints the grid contents as a one-page
-    /// report with a faded logo and a grand total.
+    /// Lists Sales rows between two dates in a grid and prints the grid contents as a report with
+    /// a faded logo and a grand total.
     /// </summary>
     public class DailyReportForm : Form
     {
         private DataGridView dgv;
         private DateTimePicker dtpFrom, dtpTo;
         private Button btnSearch, btnPrint, btnClose;
+        // The first grid row of the next printed page.
+        private int printRow;
 
         public DailyReportForm()
         {
@@ -115,9 +117,8 @@ namespace MibeTor
 
     ORDER BY Date DESC";
 
-            // The relative file name resolves against the current working directory, not
-            // Application.StartupPath as logo.png does.
-            using (var conn = new SQLiteConnection("Data Source=mibetor.db"))
+            // The database lies beside the program, as logo.png does, whatever the current folder.
+            using (var conn = new SQLiteConnection($"Data Source={Path.Combine(Application.StartupPath, "mibetor.db")}"))
             {
                 string dbPath = Path.GetFullPath("mibetor.db");
                 conn.Open();
@@ -164,14 +165,15 @@ namespace MibeTor
                 return;
             }
 
-            PrintDocument doc = new PrintDocument();
+            using PrintDocument doc = new PrintDocument();
             // Sizes are in hundredths of an inch: 827x1169 is 8.27x11.69 in, which is A4. The 50
             // margins are half an inch each.
             doc.DefaultPageSettings.PaperSize = new PaperSize("A4", 827, 1169);
             doc.DefaultPageSettings.Margins = new Margins(50, 50, 50, 50);
             doc.PrintPage += Doc_PrintPage;
+            doc.BeginPrint += (s, a) => printRow = 0;
 
-            PrintDialog pd = new PrintDialog();
+            using PrintDialog pd = new PrintDialog();
             pd.Document = doc;
 
             if (pd.ShowDialog() == DialogResult.OK)
@@ -183,7 +185,7 @@ namespace MibeTor
                 // leaves the preview blank: the preview draws the pages.
                 doc.PrintController = new StandardPrintController();
 
-                PrintPreviewDialog preview = new PrintPreviewDialog()
+                using PrintPreviewDialog preview = new PrintPreviewDialog()
                 {
                     Document = doc,
                     Width = 900,
@@ -194,8 +196,9 @@ namespace MibeTor
         }
 
         /// <summary>
-        /// Draws the whole report on one page. Business info and currency are read again each time
-        /// the page is rendered, for preview and for print.
+        /// Draws the report over as many pages as its rows take, each with the header; the grand
+        /// total closes the last page. Business info and currency are read again each time a page
+        /// is rendered, for preview and for print.
         /// </summary>
         void Doc_PrintPage(object sender, PrintPageEventArgs e)
         {
@@ -203,9 +206,9 @@ namespace MibeTor
             int left = e.MarginBounds.Left;
             int width = e.MarginBounds.Width;
 
-            Font footerFont = new Font("Segoe UI", 9);
-            Font boldFont = new Font("Segoe UI", 11, FontStyle.Bold);
-            Font headerFont = new Font("Segoe UI", 13, FontStyle.Bold);
+            using Font footerFont = new Font("Segoe UI", 9);
+            using Font boldFont = new Font("Segoe UI", 11, FontStyle.Bold);
+            using Font headerFont = new Font("Segoe UI", 13, FontStyle.Bold);
 
             var (businessName, businessAddress, businessPhone, businessGstin) = DatabaseHelper.GetBusinessInfo();
             string currency = DatabaseHelper.GetCurrency();
@@ -229,7 +232,7 @@ namespace MibeTor
                     // opacity. The logo is drawn before any text so the text lies on top.
                     colorMatrix.Matrix33 = 0.08f; // Control opacity here (lower = fainter)
 
-                    System.Drawing.Imaging.ImageAttributes attr = new System.Drawing.Imaging.ImageAttributes();
+                    using System.Drawing.Imaging.ImageAttributes attr = new System.Drawing.Imaging.ImageAttributes();
                     attr.SetColorMatrix(colorMatrix);
 
                     e.Graphics.DrawImage(logo, new Rectangle(xPos, yPos, logoWidth, logoHeight), 0, 0, logo.Width, logo.Height, GraphicsUnit.Pixel, attr);
@@ -237,7 +240,7 @@ namespace MibeTor
             }
 
             // 🧾 Header
-            StringFormat centerFormat = new StringFormat() { Alignment = StringAlignment.Center };
+            using StringFormat centerFormat = new StringFormat() { Alignment = StringAlignment.Center };
             e.Graphics.DrawString(businessName, headerFont, Brushes.Black, new RectangleF(left, y, width, 25), centerFormat);
             y += 25;
             e.Graphics.DrawString(businessAddress, footerFont, Brushes.Black, new RectangleF(left, y, width, 20), centerFormat);
@@ -290,6 +293,21 @@ namespace MibeTor
             {
                 if (row.IsNewRow) continue;
 
+                // A cell such as "₹1250.00" becomes 1250.00. Cells that fail to parse under the
+                // current culture are skipped rather than stopping the total.
+                if (decimal.TryParse(row.Cells["FinalAmount"].Value?.ToString().Replace("₹", "").Trim(), out decimal val))
+                    grandTotal += val;
+
+                // Rows of earlier pages count towards the total only. A row that leaves no room
+                // for the grand total row below it starts the next page.
+                if (row.Index < printRow) continue;
+                if (y + 2 * rowHeight > e.MarginBounds.Bottom)
+                {
+                    printRow = row.Index;
+                    e.HasMorePages = true;
+                    return;
+                }
+
                 Rectangle rowRect = new Rectangle(x1, y, x10 - x1, rowHeight);
                 e.Graphics.DrawRectangle(Pens.Black, rowRect);
 
@@ -302,11 +320,6 @@ namespace MibeTor
                 e.Graphics.DrawString(row.Cells["DiscountFixed"].Value?.ToString(), footerFont, Brushes.Black, x7 + 2, y + 5);
                 e.Graphics.DrawString(row.Cells["DiscountPercent"].Value?.ToString(), footerFont, Brushes.Black, x8 + 2, y + 5);
                 e.Graphics.DrawString(row.Cells["FinalAmount"].Value?.ToString(), footerFont, Brushes.Black, x9 + 2, y + 5);
-
-                // A cell such as "₹1250.00" becomes 1250.00. Cells that fail to parse under the
-                // current culture are skipped rather than stopping the total.
-                if (decimal.TryParse(row.Cells["FinalAmount"].Value?.ToString().Replace("₹", "").Trim(), out decimal val))
-                    grandTotal += val;
 
                 y += rowHeight;
             }

@@ -16,6 +16,11 @@
             DataGridView dgvReport;
             PrintDocument printDoc;
             DataTable currentData;
+            // The title that currentData was searched for, and the first of its rows on the next
+            // printed page.
+            string searchedTitle;
+            int printRow;
+            string dbPath = Path.Combine(Application.StartupPath, "mibetor.db");
             private IContainer components = null;
 
             public InventoryReportForm()
@@ -104,11 +109,11 @@
             {
                 cmbBooks.Items.Clear();
                 cmbBooks.Items.Add("📖 All Books");
-                using (SQLiteConnection conn = new SQLiteConnection("Data Source=mibetor.db"))
+                using (SQLiteConnection conn = new SQLiteConnection($"Data Source={dbPath}"))
                 {
                     conn.Open();
-                    SQLiteCommand cmd = new SQLiteCommand("SELECT Title FROM Books ORDER BY Title", conn);
-                    var reader = cmd.ExecuteReader();
+                    using SQLiteCommand cmd = new SQLiteCommand("SELECT Title FROM Books ORDER BY Title", conn);
+                    using var reader = cmd.ExecuteReader();
                     while (reader.Read())
                     {
                         cmbBooks.Items.Add(reader.GetString(0));
@@ -124,7 +129,7 @@
                 string selectedTitle = cmbBooks.SelectedItem?.ToString();
                 if (string.IsNullOrWhiteSpace(selectedTitle)) return;
 
-                using (SQLiteConnection conn = new SQLiteConnection("Data Source=mibetor.db"))
+                using (SQLiteConnection conn = new SQLiteConnection($"Data Source={dbPath}"))
                 {
                     conn.Open();
                     string query;
@@ -159,6 +164,7 @@
 
                     SQLiteDataAdapter da = new SQLiteDataAdapter(cmd);
                     currentData = new DataTable();
+                    searchedTitle = selectedTitle;
                     da.Fill(currentData);
                     currentData.Columns["Stock"].ColumnName = "Stock";
                     currentData.Columns["SoldQty"].ColumnName = "SoldQty";
@@ -177,12 +183,14 @@
                     return;
                 }
 
+                printDoc.Dispose();
                 printDoc = new PrintDocument();
                 printDoc.DefaultPageSettings.PaperSize = new PaperSize("A4", 827, 1169);
                 printDoc.DefaultPageSettings.Margins = new Margins(50, 50, 50, 50);
                 printDoc.PrintPage += PrintDoc_PrintPage;
+                printDoc.BeginPrint += (s, a) => printRow = 0;
 
-                PrintPreviewDialog preview = new PrintPreviewDialog
+                using PrintPreviewDialog preview = new PrintPreviewDialog
                 {
                     Document = printDoc,
                     Width = 900,
@@ -197,9 +205,9 @@
                 int left = 50;
                 int y = 30;
 
-                Font titleFont = new Font("Segoe UI", 12, FontStyle.Bold);
-                Font infoFont = new Font("Segoe UI", 10, FontStyle.Regular);
-                Font headerFont = new Font("Segoe UI", 11, FontStyle.Bold);
+                using Font titleFont = new Font("Segoe UI", 12, FontStyle.Bold);
+                using Font infoFont = new Font("Segoe UI", 10, FontStyle.Regular);
+                using Font headerFont = new Font("Segoe UI", 11, FontStyle.Bold);
                 var info = DatabaseHelper.GetBusinessInfo();
 
                 string businessName = info.Name;
@@ -230,7 +238,7 @@
 
                     colorMatrix.Matrix33 = 0.08f;
 
-                    System.Drawing.Imaging.ImageAttributes attributes =
+                    using System.Drawing.Imaging.ImageAttributes attributes =
                         new System.Drawing.Imaging.ImageAttributes();
 
                     attributes.SetColorMatrix(colorMatrix);
@@ -247,9 +255,10 @@
                         logo.Height,
                         GraphicsUnit.Pixel,
                         attributes);
+                    logo.Dispose();
                 }
 
-                StringFormat center = new StringFormat { Alignment = StringAlignment.Center };
+                using StringFormat center = new StringFormat { Alignment = StringAlignment.Center };
 
                 // Header
                 e.Graphics.DrawString(businessName, titleFont, Brushes.Black, new RectangleF(0, y, pageWidth, 20), center);
@@ -280,6 +289,15 @@
                 {
                     foreach (DataRow row in currentData.Rows)
                     {
+                        // Rows of earlier pages are passed over. A row that leaves no room for
+                        // the total row below it starts the next page.
+                        if (currentData.Rows.IndexOf(row) < printRow) continue;
+                        if (y + 25 + 30 > e.MarginBounds.Bottom)
+                        {
+                            printRow = currentData.Rows.IndexOf(row);
+                            e.HasMorePages = true;
+                            return;
+                        }
                         x = left;
                         for (int i = 0; i < headers.Length; i++)
                         {
@@ -295,8 +313,8 @@
                     e.Graphics.DrawString("No data found for selected book.", infoFont, Brushes.Red, left, y);
                 }
 
-                // ✅ Add Total Row only for "All Books"
-                if (currentData != null && currentData.Rows.Count > 0 && cmbBooks.SelectedItem.ToString() == "📖 All Books")
+                // ✅ Add Total Row only when "All Books" was searched
+                if (currentData != null && currentData.Rows.Count > 0 && searchedTitle == "📖 All Books")
                 {
                     int totalStock = 0;
                     int totalSold = 0;

@@ -1,4 +1,5 @@
 using System;
+using System.IO;
 using System.Linq;
 using System.Reflection;
 using System.Windows.Forms;
@@ -49,11 +50,9 @@ namespace MibeTor.Tests
             Assert.Equal(new[] { "HB00001 Gitanjali ₹80.00 Cash", "HB00001 Godan ₹225.00 Cash", "HB00002 Gitanjali ₹200.00 Cash" }, lines.OrderBy(l => l));
         }
 
-        [Fact]
-        public void Double_clicking_a_report_line_shows_that_days_bill_details()
+        /// <summary>Sells, then double-clicks the daily report's first line: the summary and line count of its details.</summary>
+        static (string summary, int count) SellAndOpenDetails()
         {
-            if (Ui.Parent(this)) return;
-            Ui.Seed();
             string summary = null;
             int count = 0;
             Ui.Start(billing =>
@@ -73,10 +72,64 @@ namespace MibeTor.Tests
                 });
                 Ui.Menu(billing, "Reports", "📅 Daily Sales Report");
             });
+            return (summary, count);
+        }
+
+        [Fact]
+        public void Double_clicking_a_report_line_shows_that_days_bill_details()
+        {
+            if (Ui.Parent(this)) return;
+            Ui.Seed();
+            var (summary, count) = SellAndOpenDetails();
 
             Assert.Equal(3, count);
             Assert.StartsWith($"Date: {DateTime.Today:dd-MM-yyyy}\nPayment Mode: Cash   |   Discount: ₹10 / ", summary);
             Assert.EndsWith("Final Amount: ₹505.00", summary);
+        }
+
+        [Fact]
+        public void Reports_too_long_for_one_page_print_on_more_pages()
+        {
+            if (Ui.Parent(this)) return;
+            Ui.Seed();
+            Ui.Scalar(@"WITH RECURSIVE n(i) AS (SELECT 1 UNION ALL SELECT i + 1 FROM n WHERE i < 40)
+                        INSERT INTO Books (BookID, Title, Author, SellingPrice, StockQty) SELECT 'N' || i, 'Novel ' || i, 'Tagore', 10, 1 FROM n;
+                        INSERT INTO Sales (Title, Qty, Price, Total, DiscountFixed, DiscountPercent, FinalAmount, Date, BillNo, PaymentMode)
+                        SELECT Title, 1, 10, 10, 0, 0, 10, datetime('now', 'localtime'), 'HB00001', 'Cash' FROM Books");
+            var pages = new System.Collections.Generic.List<int>();
+            void Print(Form report, string search, string print)
+            {
+                Ui.Button(report, search).PerformClick();
+                Ui.Button(report, print).PerformClick();
+                pages.Add(Ui.PreviewPages);
+                report.Close();
+            }
+            Ui.Start(billing =>
+            {
+                Ui.Answer(report => Print(report, "🔍 Search", "🖨️ Print"), printDialog => Ui.Button(printDialog, "OK").PerformClick(), Ui.Preview);
+                Ui.Menu(billing, "Reports", "📅 Daily Sales Report");
+                Ui.Answer(report => Print(report, "🔍", "🖨️ Print"), Ui.Preview);
+                Ui.Menu(billing, "Reports", "Inventory Report");
+            });
+
+            Assert.Equal(new[] { 2, 2 }, pages);
+        }
+
+        [Fact]
+        public void Started_from_another_folder_the_program_keeps_one_database_beside_itself()
+        {
+            if (Ui.Parent(this)) return;
+            Ui.Seed();
+            string folder = Environment.CurrentDirectory;
+            Environment.CurrentDirectory = Directory.CreateDirectory(Path.Combine(Path.GetTempPath(), "mibetor-elsewhere-" + Guid.NewGuid().ToString("N"))).FullName;
+            var (_, count) = SellAndOpenDetails();
+            bool elsewhere = File.Exists("mibetor.db");
+            Directory.Delete(Environment.CurrentDirectory, true);
+            Environment.CurrentDirectory = folder;
+
+            Assert.DoesNotContain(Ui.Messages, m => !m.StartsWith("✅ Bill saved"));
+            Assert.Equal(3, count);
+            Assert.False(elsewhere);
         }
 
         [Fact]

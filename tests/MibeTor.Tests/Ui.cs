@@ -123,6 +123,9 @@ namespace MibeTor.Tests
                      ('B3', 'Kabuliwala', 'Tagore', 80, '978-3', '333', 3)");
         }
 
+        /// <summary>How many pages the last print preview drew.</summary>
+        public static int PreviewPages;
+
         /// <summary>A dialog handler that checks that a print preview draws its page, then closes it.</summary>
         public static void Preview(Form preview)
         {
@@ -135,6 +138,7 @@ namespace MibeTor.Tests
                 pages = Get<System.Drawing.Printing.PreviewPageInfo[]>(control, "page_infos");
             }
             Assert.NotEmpty(pages);
+            PreviewPages = pages.Length;
             preview.Close();
         }
 
