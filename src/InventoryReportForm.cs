@@ -291,10 +291,11 @@
                     {
                         // Rows of earlier pages are passed over. A row that leaves no room for
                         // the total row below it starts the next page.
-                        if (currentData.Rows.IndexOf(row) < printRow) continue;
+                        int index = currentData.Rows.IndexOf(row);
+                        if (index < printRow) continue;
                         if (y + 25 + 30 > e.MarginBounds.Bottom)
                         {
-                            printRow = currentData.Rows.IndexOf(row);
+                            printRow = index;
                             e.HasMorePages = true;
                             return;
                         }
