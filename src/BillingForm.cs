@@ -431,16 +431,16 @@ namespace MibeTor
             printDoc = new PrintDocument();
 
             // ✅ Setup thermal receipt paper
-            PaperSize papers = printDoc.PrinterSettings.PaperSizes
+            PaperSize paperSize = printDoc.PrinterSettings.PaperSizes
                 .Cast<PaperSize>()
                 .FirstOrDefault(p => p.PaperName.Contains("Receipt") || p.Width == 227);
 
-            if (papers == null)
+            if (paperSize == null)
             {
-                papers = new PaperSize("Custom", 227, 1000); // 80mm wide, enough length for bill
+                paperSize = new PaperSize("Custom", 227, 1000); // 80mm wide, enough length for bill
             }
 
-            printDoc.DefaultPageSettings.PaperSize = papers;
+            printDoc.DefaultPageSettings.PaperSize = paperSize;
             printDoc.DefaultPageSettings.Margins = new Margins(0, 0, 0, 0);
 
             // ✅ Load any previously selected printer
@@ -825,18 +825,17 @@ namespace MibeTor
 
         /// <summary>
         /// Lays out the receipt in a 227-unit-wide column, moving y down by a fixed step after each
-        /// block. The centre rectangles are the full width, so "centerX" is the width itself.
+        /// block. The centre rectangles are the full width.
         /// </summary>
         private void PrintDoc_PrintPage(object sender, PrintPageEventArgs e)
         {
             int width = 227; // 80mm printable width
             using var fontBold = new Font("Consolas", 10, FontStyle.Bold);
             using var font = new Font("Consolas", 9);
-            int centerX = width;
             int y = 10;
 
             // ✅ Get business info from DB
-            var (name, address, email, phone) = DatabaseHelper.GetBusinessInfo();
+            var (name, address, phone, gst) = DatabaseHelper.GetBusinessInfo();
 
             // Business name and address fall back to fixed text when the stored values are blank.
             string headerName = string.IsNullOrWhiteSpace(name) ? "RALDELIA BOOKS" : name;
@@ -844,13 +843,13 @@ namespace MibeTor
 
             // ✅ Draw Business Name
             e.Graphics.DrawString(headerName, fontBold, Brushes.Black,
-                new RectangleF(0, y, centerX, 20),
+                new RectangleF(0, y, width, 20),
                 new StringFormat { Alignment = StringAlignment.Center });
             y += 20;
 
             // ✅ Draw Address (wraps if long)
             e.Graphics.DrawString(headerAddress, font, Brushes.Black,
-                new RectangleF(0, y, centerX, 40),
+                new RectangleF(0, y, width, 40),
                 new StringFormat { Alignment = StringAlignment.Center });
             y += 45;
 
