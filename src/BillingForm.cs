@@ -552,7 +552,7 @@ namespace MibeTor
                         book.Author,
                         book.Quantity,
                         book.Price,
-                        ((decimal)book.Quantity * book.Price).ToString("0.00")
+                        (book.Quantity * book.Price).ToString("0.00")
                     );
                 }
                 UpdateTotal();
@@ -945,7 +945,7 @@ namespace MibeTor
                 string date = DateTime.Now.ToString("yyyy-MM-dd HH:mm:ss");
 
                 // Generate BillNo
-                string billNo = $"HB{(1).ToString("D5")}";
+                string billNo = "HB00001";
                 // The next number comes from the row with the highest ID, so BillNo only increases
                 // if rows are inserted in order. Two screens saving at once can both read the same
                 // last number and reuse it.
@@ -967,8 +967,8 @@ namespace MibeTor
                 }
 
                 // ✅ Parse Discount
-                decimal totalDiscount;
-                decimal.TryParse(txtDiscount.Text, out totalDiscount);
+                decimal fixedDiscount;
+                decimal.TryParse(txtDiscount.Text, out fixedDiscount);
 
                 decimal percentDiscount;
                 decimal.TryParse(txtPercentDiscount.Text, out percentDiscount);
@@ -990,7 +990,7 @@ namespace MibeTor
                     // subtracts it once from the bill: two rows of ₹100 with ₹10 off store
                     // 90 + 100 = 190. FinalAmount is not clamped at zero here.
                     decimal percentAmount = subtotal * percentDiscount / 100;
-                    decimal discountedTotal = subtotal - totalDiscount - percentAmount;
+                    decimal discountedTotal = subtotal - fixedDiscount - percentAmount;
 
                     string query = @"
 INSERT INTO Sales 
@@ -1006,7 +1006,7 @@ VALUES
                         cmd.Parameters.AddWithValue("@Qty", qty);
                         cmd.Parameters.AddWithValue("@Price", price);
                         cmd.Parameters.AddWithValue("@Total", subtotal);
-                        cmd.Parameters.AddWithValue("@DiscountFixed", totalDiscount);
+                        cmd.Parameters.AddWithValue("@DiscountFixed", fixedDiscount);
                         cmd.Parameters.AddWithValue("@DiscountPercent", percentDiscount);
                         cmd.Parameters.AddWithValue("@FinalAmount", discountedTotal);
                         cmd.Parameters.AddWithValue("@Date", date);
@@ -1014,7 +1014,7 @@ VALUES
                         cmd.Parameters.AddWithValue("@PaymentMode", paymentMode);
                         cmd.ExecuteNonQuery();
                     }
-                    totalDiscount = 0;
+                    fixedDiscount = 0;
                 }
                 transaction.Commit();
             }
