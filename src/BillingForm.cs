@@ -19,10 +19,10 @@ namespace MibeTor
         private TextBox txtISBNSearch;
         private TextBox txtBarcodeSearch;
         private TextBox txtPercentDiscount;
-        private TextBox txtCash;     // New for split payment
-        private TextBox txtCard;     // New for split payment
-        private TextBox txtQR;       // New for split payment
-        private Panel panelB;        // New panel for split payment controls
+        private TextBox txtCash;
+        private TextBox txtCard;
+        private TextBox txtQR;
+        private Panel panelTotal;
 
         private List<Book> booksList = new List<Book>();
         private PrintDocument printDoc = new PrintDocument();
@@ -49,10 +49,10 @@ namespace MibeTor
             // ✅ Re-center once the form is visible
             this.Shown += (s, e) =>
             {
-                // This positioning is repeated after the form is shown because panelB sizes are
+                // This positioning is repeated after the form is shown because panelTotal sizes are
                 // final only after layout; SetupLayout sets the same points first.
-                lblTotal.Location = new Point((panelB.Width - lblTotal.Width) / 2, 50);
-                btnPayNow.Location = new Point((panelB.Width - btnPayNow.Width) / 2, 170);
+                lblTotal.Location = new Point((panelTotal.Width - lblTotal.Width) / 2, 50);
+                btnPayNow.Location = new Point((panelTotal.Width - btnPayNow.Width) / 2, 170);
             };
         }
 
@@ -218,11 +218,11 @@ namespace MibeTor
             // ===== RIGHT: Split Payment + Total =====
             panelRight.Controls.Clear();
 
-            Panel panelA = new Panel { Location = new Point(10, 10), Size = new Size(200, 300) };
-            this.panelB = new Panel { Location = new Point(230, 10), Size = new Size(280, 240), BackColor = Color.Transparent };
+            Panel panelPayments = new Panel { Location = new Point(10, 10), Size = new Size(200, 300) };
+            this.panelTotal = new Panel { Location = new Point(230, 10), Size = new Size(280, 240), BackColor = Color.Transparent };
 
-            // === TOTAL INSIDE panelB ===
-            this.lblTotal = new Label // ✅ assign to class field
+            // === TOTAL INSIDE panelTotal ===
+            this.lblTotal = new Label
             {
                 Text = "₹0.00",
                 Font = new Font("Segoe UI", 36, FontStyle.Bold),
@@ -231,7 +231,7 @@ namespace MibeTor
                 TextAlign = ContentAlignment.MiddleCenter
             };
 
-            this.btnPayNow = new Button // ✅ assign to class field
+            this.btnPayNow = new Button
             {
                 Text = "✅ Pay Now",
                 Font = new Font("Segoe UI", 12, FontStyle.Bold),
@@ -299,10 +299,10 @@ namespace MibeTor
                 txtCash.Text = txtCard.Text = txtQR.Text = "0";
             };
 
-            panelB.Controls.Add(lblTotal);
-            panelB.Controls.Add(btnPayNow);
+            panelTotal.Controls.Add(lblTotal);
+            panelTotal.Controls.Add(btnPayNow);
 
-            // ===== PAYMENT FIELDS DIRECTLY IN panelA =====
+            // ===== PAYMENT FIELDS IN panelPayments =====
             Font labelFont = new Font("Segoe UI", 14, FontStyle.Bold);
             Font inputFont = new Font("Segoe UI", 16, FontStyle.Bold);
             Size inputSize = new Size(140, 45);
@@ -319,11 +319,11 @@ namespace MibeTor
             Label lblQR = new Label { Text = "QR ₹:", Font = labelFont, Location = new Point(10, py), Size = new Size(100, 30) };
             txtQR = new TextBox { Font = inputFont, Text = "0", Size = inputSize, Location = new Point(10, py + 30), TextAlign = HorizontalAlignment.Center };
 
-            panelA.Controls.AddRange(new Control[] { lblCash, txtCash, lblCard, txtCard, lblQR, txtQR });
+            panelPayments.Controls.AddRange(new Control[] { lblCash, txtCash, lblCard, txtCard, lblQR, txtQR });
 
-            // === Add panels A and B to panelRight ===
-            panelRight.Controls.Add(panelA);
-            panelRight.Controls.Add(panelB);
+            // === Add both panels to panelRight ===
+            panelRight.Controls.Add(panelPayments);
+            panelRight.Controls.Add(panelTotal);
 
             // === DataGridView ONLY ===
             dgvBilling = new DataGridView
@@ -359,8 +359,8 @@ namespace MibeTor
             tableLayout.Controls.Add(dgvBilling, 0, 1);
 
             this.Controls.Add(tableLayout);
-            btnPayNow.Location = new Point((panelB.Width - btnPayNow.Width) / 2, 170);
-            lblTotal.Location = new Point((panelB.Width - lblTotal.Width) / 2, 50);
+            btnPayNow.Location = new Point((panelTotal.Width - btnPayNow.Width) / 2, 170);
+            lblTotal.Location = new Point((panelTotal.Width - lblTotal.Width) / 2, 50);
         }
 
         private void AddLedger(SQLiteConnection con, string type, string particular, decimal amount, string date)
@@ -586,7 +586,6 @@ namespace MibeTor
             {
                 var row = dgvBilling.Rows[e.RowIndex];
 
-                // Use safer conversion helpers
                 if (decimal.TryParse(Convert.ToString(row.Cells["Qty"].Value), out decimal qty) &&
                     decimal.TryParse(Convert.ToString(row.Cells["Price"].Value), out decimal price))
                 {
@@ -650,7 +649,7 @@ namespace MibeTor
         {
             decimal total = 0;
 
-            // STEP 1: Get subtotal from all billed rows
+            // Get subtotal from all billed rows
             foreach (DataGridViewRow row in dgvBilling.Rows)
             {
                 // Rows whose Total does not parse are skipped silently instead of failing, so a
@@ -661,14 +660,14 @@ namespace MibeTor
                 }
             }
 
-            // STEP 2: Read both discounts
+            // Read both discounts
             decimal fixedDiscount = 0, percentDiscount = 0;
             // A failed parse leaves the discount at 0, so half-typed text such as "-" or "."
             // counts as no discount while the user is typing.
             decimal.TryParse(txtDiscount.Text, out fixedDiscount);
             decimal.TryParse(txtPercentDiscount.Text, out percentDiscount);
 
-            // STEP 3: Apply discounts
+            // Apply discounts
             decimal percentAmount = total * percentDiscount / 100;
             decimal finalTotal = total - fixedDiscount - percentAmount;
 
@@ -676,7 +675,7 @@ namespace MibeTor
             // and the receipt discount lines are not clamped.
             if (finalTotal < 0) finalTotal = 0;
 
-            // STEP 4: Show final total in Total Label
+            // Show final total in Total Label
             lblTotal.Text = $"₹{finalTotal:0.00}";
             
             Console.WriteLine("Total = " + lblTotal.Text);
