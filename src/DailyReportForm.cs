@@ -120,7 +120,6 @@ namespace MibeTor
             // The database lies beside the program, as logo.png does, whatever the current folder.
             using (var conn = new SQLiteConnection($"Data Source={Path.Combine(Application.StartupPath, "mibetor.db")}"))
             {
-                string dbPath = Path.GetFullPath("mibetor.db");
                 conn.Open();
                 using (var cmd = new SQLiteCommand(query, conn))
                 {
@@ -335,9 +334,8 @@ namespace MibeTor
             // search.
             string finalTotalStr = $"{currency}{grandTotal:N2}";
             var strSize = e.Graphics.MeasureString(finalTotalStr, boldFont);
-            // x9 + 60 equals x10, so subtracting the measured width right-aligns the total to the
-            // table's right edge.
-            e.Graphics.DrawString(finalTotalStr, boldFont, Brushes.DarkGreen, x9 + 60 - strSize.Width, y + 3);
+            // Subtracting the measured width right-aligns the total to the table's right edge.
+            e.Graphics.DrawString(finalTotalStr, boldFont, Brushes.DarkGreen, x10 - strSize.Width, y + 3);
         }
 
         protected override void Dispose(bool disposing)
