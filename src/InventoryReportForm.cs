@@ -166,9 +166,6 @@
                     currentData = new DataTable();
                     searchedTitle = selectedTitle;
                     da.Fill(currentData);
-                    currentData.Columns["Stock"].ColumnName = "Stock";
-                    currentData.Columns["SoldQty"].ColumnName = "SoldQty";
-                    currentData.Columns["Remaining"].ColumnName = "Remaining";
 
                     dgvReport.DataSource = currentData;
                 }
@@ -210,10 +207,6 @@
                 using Font headerFont = new Font("Segoe UI", 11, FontStyle.Bold);
                 var info = DatabaseHelper.GetBusinessInfo();
 
-                string businessName = info.Name;
-                string businessAddress = info.Address;
-                string phone = info.Phone;
-                string gst = info.GST;
                 string logoPath = Path.Combine(
                 Application.StartupPath,
                 "logo.png");
@@ -261,9 +254,9 @@
                 using StringFormat center = new StringFormat { Alignment = StringAlignment.Center };
 
                 // Header
-                e.Graphics.DrawString(businessName, titleFont, Brushes.Black, new RectangleF(0, y, pageWidth, 20), center);
+                e.Graphics.DrawString(info.Name, titleFont, Brushes.Black, new RectangleF(0, y, pageWidth, 20), center);
                 y += 20;
-                e.Graphics.DrawString($"{businessAddress} | Ph: {phone}", infoFont, Brushes.Black, new RectangleF(0, y, pageWidth, 20), center);
+                e.Graphics.DrawString($"{info.Address} | Ph: {info.Phone}", infoFont, Brushes.Black, new RectangleF(0, y, pageWidth, 20), center);
                 y += 20;
                 e.Graphics.DrawString("Printed on: " + DateTime.Now.ToString("dd-MM-yyyy hh:mm tt"), infoFont, Brushes.Black, new RectangleF(0, y, pageWidth, 20), center);
                 y += 30;
