@@ -127,9 +127,9 @@ namespace MibeTor
             // order of SaveBusinessInfo: name, address, phone, GSTIN. Row 4 of formLayout is kept
             // for the Save button.
             string[] labels = { "Business Name:", "Address:", "Phone:", "GSTIN:" };
-            TextBox[] textboxes = new TextBox[4];
+            TextBox[] textboxes = new TextBox[labels.Length];
 
-            for (int i = 0; i < 4; i++)
+            for (int i = 0; i < labels.Length; i++)
             {
                 Label lbl = new Label()
                 {

@@ -82,7 +82,7 @@ namespace MibeTor
             {
                 conn.Open();
 
-                // ✅ Create Books table (NO StockQty inside this)
+                // ✅ Create Books table
 
                 string createBooks = @"CREATE TABLE IF NOT EXISTS Books (
                     BookID TEXT PRIMARY KEY,
@@ -98,7 +98,7 @@ namespace MibeTor
 
 
 
-                // ✅ Add StockQty column if not exists (Books table only)
+                // ✅ Add StockQty column if not exists
 
                 string checkColumn = "PRAGMA table_info(Books);";
                 bool exists = false;
@@ -124,7 +124,7 @@ namespace MibeTor
                 }
 
 
-                // ✅ Create Sales table (NO StockQty here)
+                // ✅ Create Sales table
 
                 string createSales = @"CREATE TABLE IF NOT EXISTS Sales (
     ID INTEGER PRIMARY KEY AUTOINCREMENT,
