@@ -106,17 +106,17 @@ namespace MibeTor
 
                 // Aggregates across the whole day, so PaymentMode comes from one arbitrary row of
                 // that day, and the percentages are summed rather than averaged.
-                string q2 = @"SELECT SUM(DiscountFixed) as TotalDiscount, 
+                string summaryQuery = @"SELECT SUM(DiscountFixed) as TotalDiscount, 
                                             SUM(DiscountPercent) as TotalPercent, 
                                             PaymentMode, 
                                             SUM(FinalAmount) as TotalFinal 
                                      FROM Sales 
                                      WHERE DATE(Date) = @date";
 
-                using (var cmd2 = new SQLiteCommand(q2, conn))
+                using (var summaryCmd = new SQLiteCommand(summaryQuery, conn))
                 {
-                    cmd2.Parameters.AddWithValue("@date", DateTime.ParseExact(billDate, "dd-MM-yyyy", null).ToString("yyyy-MM-dd"));
-                    using (var reader = cmd2.ExecuteReader())
+                    summaryCmd.Parameters.AddWithValue("@date", DateTime.ParseExact(billDate, "dd-MM-yyyy", null).ToString("yyyy-MM-dd"));
+                    using (var reader = summaryCmd.ExecuteReader())
                     {
                         // An aggregate always returns one row; on a day with no sales the sums are
                         // DBNull, and TotalFinal then shows as 0.
