@@ -77,16 +77,16 @@ namespace MibeTor
 
             // === FILE ===
             ToolStripMenuItem fileMenu = new ToolStripMenuItem("File");
-            fileMenu.DropDownItems.Add("Business Info", null, (s, e) => new BusinessInfoForm().ShowDialog());
-            fileMenu.DropDownItems.Add("Add Author", null, (s, e) => new AddAuthorForm().ShowDialog());
-            fileMenu.DropDownItems.Add("Add Book", null, (s, e) => { new AddBookForm().ShowDialog(); LoadBooks(); });
+            fileMenu.DropDownItems.Add("Business Info", null, (s, e) => { using (var form = new BusinessInfoForm()) form.ShowDialog(); });
+            fileMenu.DropDownItems.Add("Add Author", null, (s, e) => { using (var form = new AddAuthorForm()) form.ShowDialog(); });
+            fileMenu.DropDownItems.Add("Add Book", null, (s, e) => { using (var form = new AddBookForm()) form.ShowDialog(); LoadBooks(); });
             fileMenu.DropDownItems.Add("Printers", null, (s, e) => SelectPrinter());
             fileMenu.DropDownItems.Add("Exit", null, (s, e) => this.Close());
 
             // === REPORTS ===
             ToolStripMenuItem reportsMenu = new ToolStripMenuItem("Reports");
-            reportsMenu.DropDownItems.Add("📅 Daily Sales Report", null, (s, e) => new DailyReportForm().ShowDialog());
-            reportsMenu.DropDownItems.Add("Inventory Report", null, (s, e) => new InventoryReportForm().ShowDialog());
+            reportsMenu.DropDownItems.Add("📅 Daily Sales Report", null, (s, e) => { using (var form = new DailyReportForm()) form.ShowDialog(); });
+            reportsMenu.DropDownItems.Add("Inventory Report", null, (s, e) => { using (var form = new InventoryReportForm()) form.ShowDialog(); });
 
             // === INFO ===
             ToolStripMenuItem infoMenu = new ToolStripMenuItem("Info");
@@ -106,7 +106,7 @@ namespace MibeTor
                     }
                 }
             });
-            infoMenu.DropDownItems.Add("About Us", null, (s, e) => new AboutUsForm().ShowDialog());
+            infoMenu.DropDownItems.Add("About Us", null, (s, e) => { using (var form = new AboutUsForm()) form.ShowDialog(); });
 
             // === Add to Menu Strip ===
             menu.Items.Add(fileMenu);

@@ -92,7 +92,10 @@ namespace MibeTor
             dgv.CellDoubleClick += (s, e) =>
             {
                 if (e.RowIndex >= 0)
-                    new BillDetailsForm(dgv.Rows[e.RowIndex].Cells["Date"].Value.ToString().Substring(0, 10)).ShowDialog();
+                {
+                    using (var details = new BillDetailsForm(dgv.Rows[e.RowIndex].Cells["Date"].Value.ToString().Substring(0, 10)))
+                        details.ShowDialog();
+                }
             };
 
             layout.Controls.Add(dgv, 0, 1);

@@ -55,10 +55,13 @@ namespace MibeTor.Tests
         {
             if (Ui.Parent(this)) return;
             string[] listed = null, left = null;
+            Form master = null;
+            bool disposed = false;
             Ui.Start(billing =>
             {
                 Ui.Answer(form =>
                 {
+                    master = form;
                     var name = Ui.Get<TextBox>(form, "txtAuthorName");
                     var grid = Ui.Get<DataGridView>(form, "dgvAuthors");
                     name.Text = "  ";
@@ -76,12 +79,15 @@ namespace MibeTor.Tests
                     form.Close();
                 });
                 Ui.Menu(billing, "File", "Add Author");
+                // Closed, the master is disposed at once, not left to the finalizer thread.
+                disposed = master.IsDisposed;
             });
 
             Assert.Equal("Please enter an author/publication name.", Ui.Messages[0]);
             Assert.Equal(new[] { "Premchand", "Tagore" }, listed);
             Assert.Equal("Are you sure you want to delete 'Tagore'?", Ui.Messages[1]);
             Assert.Equal(new[] { "Premchand" }, left);
+            Assert.True(disposed);
         }
 
         [Fact]
